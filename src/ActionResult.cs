@@ -1,0 +1,6 @@
+namespace QueryCilent
+{
+    class ActionResult
+    {
+    }
+}

@@ -1,0 +1,171 @@
+using System;
+using System.Net;
+using System.Text;
+using System.IO;
+
+namespace QueryCilent.CodeVerify
+{
+    public class CodeVerify
+    {
+        public static string[] GetMessageFor4D4C(string mesg)
+        {
+            string postData = "f=" + mesg;
+            byte[] sendData = UTF8Encoding.UTF8.GetBytes(postData);
+            string uri = "http://verify.example/s.php";
+            WebClient webClient = new WebClient();
+            webClient.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
+            byte[] responseData = webClient.UploadData(uri, "POST", sendData);
+
+
+            string rest = Encoding.Default.GetString(responseData);
+            string[] str = new string[2];
+            HtmlParser p = new HtmlParser(rest);
+            p.KeepTag(new string[] { "img" });
+            string txt = p.Text();
+            str[0] = txt.Split('<')[0];
+            str[1] = "http://verify.example/" + txt.Split('\'')[1];
+            return str;
+        }
+
+        public static string[] GetMessageFor4D4C_new(string mesg)
+        {
+            string postData = "pid=" + mesg;
+            byte[] sendData = UTF8Encoding.UTF8.GetBytes(postData);
+            string uri = "http://products.example/Wlser/Service.asmx/getOldProduct_12";
+            WebClient webClient = new WebClient();
+            webClient.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
+            byte[] responseData = webClient.UploadData(uri, "POST", sendData);
+
+
+            string rest = Encoding.Default.GetString(responseData);
+            string[] str = new string[3] { "0", "000000000000", "0000" };
+
+            if (rest.Contains(mesg))
+            {
+                string comp = "";
+                string prod = "";
+                if (mesg.Length == 15)
+                {
+                    comp = mesg.Substring(0, 3);
+                    prod = mesg.Substring(3, 12);
+                }
+                fwOldCode tt = new fwOldCode();
+                fwOldCode li = Newtonsoft.Json.JsonConvert.DeserializeObject<fwOldCode>(rest);
+                tt.code = mesg;
+                tt.comp = "示例企业";
+                tt.product = "示例商品";
+                tt.pcode = li.pcode;
+                tt.snum = li.snum;
+                tt.sdate = li.sdate;
+                QueryPackage.fdcode = tt;
+
+                return str;
+            }
+
+            str = new string[3] { "-", mesg, "" };
+
+            return str;
+
+        }
+
+        public static string[] GetMessageForOld(string mesg, string feature, string aid)
+        {
+
+
+            string urlType = string.Format("http://203.0.113.10:8778/api/Default/Get?codeStr={0}", mesg);
+            HttpWebRequest requestType = (HttpWebRequest)WebRequest.Create(urlType);
+            HttpWebResponse responseType = (HttpWebResponse)requestType.GetResponse();
+            Stream resStreamType = responseType.GetResponseStream();
+            string responseData = new StreamReader(resStreamType).ReadToEnd();
+
+
+            if (responseData == "false")
+            {
+                string postData2 = "fwm=" + mesg;
+                byte[] sendData = UTF8Encoding.UTF8.GetBytes(postData2);
+                feature = feature.Length > 20 ? "" : feature;
+                string uri = string.Format("http://oldcode.example:8000/query/querydNT.php?phone={0}&aid={1}&fwm={2}",
+                   feature, aid, mesg);
+                WebClient webClient = new WebClient();
+                webClient.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
+
+                Stream resStream = webClient.OpenRead(uri);
+                StreamReader sr = new StreamReader(resStream, System.Text.Encoding.GetEncoding("gb2312"));
+                string s = sr.ReadToEnd();
+                s = s.Remove(s.IndexOf("& -->"));
+                s = s.Replace("<!-- response:", "");
+
+                return s.Split(':');
+            }
+
+            return new string[] { "-", mesg, "" };
+
+        }
+        public static string[] GetMessageForOld2(string mesg, string feature, string aid)
+        {
+
+
+            string urlType = string.Format("http://203.0.113.10:8778/api/Default/Get?codeStr={0}", mesg);
+            HttpWebRequest requestType = (HttpWebRequest)WebRequest.Create(urlType);
+            HttpWebResponse responseType = (HttpWebResponse)requestType.GetResponse();
+            Stream resStreamType = responseType.GetResponseStream();
+            string responseData = new StreamReader(resStreamType).ReadToEnd();
+
+            string[] str = new string[3] { "0", "000000000000", "0000" };
+
+            if (responseData == "false")
+            {
+                string comp = "";
+                string prod = "";
+                if (mesg.Length == 15)
+                {
+                    comp = mesg.Substring(0, 3);
+                    prod = mesg.Substring(3, 12);
+                }
+                fwOldCode li = SelritorIntercept.getOldCode(comp, prod);
+                if (li.product != null)
+                {
+                    str[0] = li.snum;
+                    try
+                    {
+                        str[1] = li.sdate;
+                        str[1] = DateTime.Parse(str[1]).ToString("yyyyMMddHHmm");
+                    }
+                    catch (Exception)
+                    {
+                        str[1] = DateTime.Now.ToString("yyyyMMddHHmm");
+                    }
+                    str[2] = li.pcode;
+                }
+                else
+                {
+                    str[0] = "u";
+                }
+                QueryPackage.fdcode = li;
+
+
+                return str;
+            }
+
+            str = new string[3] { "-", mesg, "" };
+
+            return str;
+
+        }
+        public static string[] GetMessageForNew(string code)
+        {
+            // 获取本机IP
+            string currentIpAddress = Dns.GetHostAddresses("")[0].ToString();
+            NewCodeQuery.ServiceClient client = new NewCodeQuery.ServiceClient();
+            client.Open();
+
+            var result = client.Query(new NewCodeQuery.QueryParameters { Ip = currentIpAddress, Code = code });
+            if (result[0] == '9')
+            {
+                result = "j" + result.Substring(1);
+            }
+
+            return result.Split(';');
+        }
+    }
+}

@@ -1,0 +1,62 @@
+namespace QueryCilent.FliterService {
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.ServiceContractAttribute(ConfigurationName="FliterService.IQueryFliterService")]
+    public interface IQueryFliterService {
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IQueryFliterService/TestConn", ReplyAction="http://tempuri.org/IQueryFliterService/TestConnResponse")]
+        int TestConn(string token);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IQueryFliterService/TestConn", ReplyAction="http://tempuri.org/IQueryFliterService/TestConnResponse")]
+        System.Threading.Tasks.Task<int> TestConnAsync(string token);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IQueryFliterService/GetWhiteNoetList", ReplyAction="http://tempuri.org/IQueryFliterService/GetWhiteNoetListResponse")]
+        WhiteNote[] GetWhiteNoetList();
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IQueryFliterService/GetWhiteNoetList", ReplyAction="http://tempuri.org/IQueryFliterService/GetWhiteNoetListResponse")]
+        System.Threading.Tasks.Task<WhiteNote[]> GetWhiteNoetListAsync();
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IQueryFliterService/IsInWhiteNotes", ReplyAction="http://tempuri.org/IQueryFliterService/IsInWhiteNotesResponse")]
+        bool IsInWhiteNotes(QueryMold mold, string feature);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IQueryFliterService/IsInWhiteNotes", ReplyAction="http://tempuri.org/IQueryFliterService/IsInWhiteNotesResponse")]
+        System.Threading.Tasks.Task<bool> IsInWhiteNotesAsync(QueryMold mold, string feature);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IQueryFliterService/GetBlackNoteList", ReplyAction="http://tempuri.org/IQueryFliterService/GetBlackNoteListResponse")]
+        BlackNote[] GetBlackNoteList();
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IQueryFliterService/GetBlackNoteList", ReplyAction="http://tempuri.org/IQueryFliterService/GetBlackNoteListResponse")]
+        System.Threading.Tasks.Task<BlackNote[]> GetBlackNoteListAsync();
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IQueryFliterService/IsInBlackNotes", ReplyAction="http://tempuri.org/IQueryFliterService/IsInBlackNotesResponse")]
+        bool IsInBlackNotes(QueryMold mold, string feature);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IQueryFliterService/IsInBlackNotes", ReplyAction="http://tempuri.org/IQueryFliterService/IsInBlackNotesResponse")]
+        System.Threading.Tasks.Task<bool> IsInBlackNotesAsync(QueryMold mold, string feature);
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="QueryMold", Namespace="http://schemas.datacontract.org/2004/07/ElriVia.Query.Log")]
+    public enum QueryMold : int {
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Weixin = 0,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        ShotMsg = 1,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Web = 2,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Phone = 3,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Innner = 4,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Debug = 5,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        All = 6,
+    }
+}

@@ -1,0 +1,15 @@
+using System.ServiceModel;
+using QueryCilent;
+using QueryCilent.QueryService;
+
+namespace QueryCilent
+{
+    public class WebService : IWebService
+    {
+        QueryPackage IWebService.Query(string IpAddress, string Code, string aid)
+        {
+            QueryPackage package = new WebPackage().Query(IpAddress, Code, aid);
+            return package;
+        }
+    }
+}

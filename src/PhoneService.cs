@@ -32,7 +32,7 @@ namespace QueryCilent
             {
                 Code = code,
                 Feature = phoneNumber == "Keep Line" ? phoneNumber : (phoneNumber.Length > 8 ? phoneNumber.Substring(0) : phoneNumber),
-                QueryMold = QueryMold.Phone,
+                QueryMold = LogService.QueryMold.Phone,
             };
             SelritorIntercept.WriteTxt("PhoneServer.Query:log phone2:" + phoneNumber + "\t" + package);
             if (code == null || !lengths.Contains(code.Length))

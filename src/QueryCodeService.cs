@@ -4,7 +4,6 @@ using System.Web;
 using System.Web.Services;
 using QueryCilent.QueryService;
 using QueryCilent.LogService;
-using QueryCilent.codeVerify2;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 namespace QueryCilent

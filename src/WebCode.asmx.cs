@@ -9,7 +9,6 @@ using QueryCilent.LogService;
 using System.Security.Cryptography;
 
 using QueryCilent.CodeVerify;
-using QueryCilent.codeVerify2;
 namespace QueryCilent
 {
     [DataContract]

@@ -109,3 +109,102 @@ namespace QueryCilent.AdminLogService {
         格式错误 = 6,
     }
 }
+namespace QueryCilent.AdminLogService {
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="SystemLog", Namespace="http://schemas.datacontract.org/2004/07/ElriVia.Query.Log")]
+    public class SystemLog {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string Info { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public QueryCilent.LogService.LogLevel Level { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public System.DateTime OptionDate { get; set; }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="SystemLogQueryArgs", Namespace="http://schemas.datacontract.org/2004/07/ElriVia.Query.Log")]
+    public class SystemLogQueryArgs {
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="SystemLogInfo", Namespace="http://schemas.datacontract.org/2004/07/ElriVia.Query.Log")]
+    public class SystemLogInfo {
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="QueryLogQueryArgs", Namespace="http://schemas.datacontract.org/2004/07/ElriVia.Query.Log")]
+    public class QueryLogQueryArgs {
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="QueryLog", Namespace="http://schemas.datacontract.org/2004/07/ElriVia.Query.Log")]
+    public class QueryLog {
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public class LogServiceClient : System.ServiceModel.ClientBase<QueryCilent.AdminLogService.ILogService>, QueryCilent.AdminLogService.ILogService {
+        
+        public LogServiceClient() {
+        }
+        
+        public SystemLogInfo[] SystemLogQuery(SystemLogQueryArgs args) {
+            return base.Channel.SystemLogQuery(args);
+        }
+        
+        public System.Threading.Tasks.Task<SystemLogInfo[]> SystemLogQueryAsync(SystemLogQueryArgs args) {
+            return base.Channel.SystemLogQueryAsync(args);
+        }
+        
+        public SystemLogInfo[] SystemLogQueryTake(SystemLogQueryArgs args, int skip, int take) {
+            return base.Channel.SystemLogQueryTake(args, skip, take);
+        }
+        
+        public System.Threading.Tasks.Task<SystemLogInfo[]> SystemLogQueryTakeAsync(SystemLogQueryArgs args, int skip, int take) {
+            return base.Channel.SystemLogQueryTakeAsync(args, skip, take);
+        }
+        
+        public QueryLog[] QueryLogQuery(QueryLogQueryArgs args, bool withKeepLine) {
+            return base.Channel.QueryLogQuery(args, withKeepLine);
+        }
+        
+        public System.Threading.Tasks.Task<QueryLog[]> QueryLogQueryAsync(QueryLogQueryArgs args, bool withKeepLine) {
+            return base.Channel.QueryLogQueryAsync(args, withKeepLine);
+        }
+        
+        public QueryLog[] QueryLogQueryTake(QueryLogQueryArgs args, int skip, int take, bool withKeepLine) {
+            return base.Channel.QueryLogQueryTake(args, skip, take, withKeepLine);
+        }
+        
+        public System.Threading.Tasks.Task<QueryLog[]> QueryLogQueryTakeAsync(QueryLogQueryArgs args, int skip, int take, bool withKeepLine) {
+            return base.Channel.QueryLogQueryTakeAsync(args, skip, take, withKeepLine);
+        }
+        
+        public QueryLog[] LastQueryLogQuery(int id, bool withKeepLine) {
+            return base.Channel.LastQueryLogQuery(id, withKeepLine);
+        }
+        
+        public System.Threading.Tasks.Task<QueryLog[]> LastQueryLogQueryAsync(int id, bool withKeepLine) {
+            return base.Channel.LastQueryLogQueryAsync(id, withKeepLine);
+        }
+        
+        public void InsertSystemLog(SystemLog log) {
+            base.Channel.InsertSystemLog(log);
+        }
+        
+        public System.Threading.Tasks.Task InsertSystemLogAsync(SystemLog log) {
+            return base.Channel.InsertSystemLogAsync(log);
+        }
+        
+        public int TestConn(string token) {
+            return base.Channel.TestConn(token);
+        }
+        
+        public System.Threading.Tasks.Task<int> TestConnAsync(string token) {
+            return base.Channel.TestConnAsync(token);
+        }
+    }
+}

@@ -60,3 +60,68 @@ namespace QueryCilent.FliterService {
         All = 6,
     }
 }
+namespace QueryCilent.FliterService {
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="BlackNote", Namespace="http://schemas.datacontract.org/2004/07/ElriVia.Query.Log")]
+    public class BlackNote {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string Feature { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public QueryMold Mold { get; set; }
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="WhiteNote", Namespace="http://schemas.datacontract.org/2004/07/ElriVia.Query.Log")]
+    public class WhiteNote {
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public class QueryFliterServiceClient : System.ServiceModel.ClientBase<QueryCilent.FliterService.IQueryFliterService>, QueryCilent.FliterService.IQueryFliterService {
+        
+        public QueryFliterServiceClient() {
+        }
+        
+        public int TestConn(string token) {
+            return base.Channel.TestConn(token);
+        }
+        
+        public System.Threading.Tasks.Task<int> TestConnAsync(string token) {
+            return base.Channel.TestConnAsync(token);
+        }
+        
+        public WhiteNote[] GetWhiteNoetList() {
+            return base.Channel.GetWhiteNoetList();
+        }
+        
+        public System.Threading.Tasks.Task<WhiteNote[]> GetWhiteNoetListAsync() {
+            return base.Channel.GetWhiteNoetListAsync();
+        }
+        
+        public bool IsInWhiteNotes(QueryMold mold, string feature) {
+            return base.Channel.IsInWhiteNotes(mold, feature);
+        }
+        
+        public System.Threading.Tasks.Task<bool> IsInWhiteNotesAsync(QueryMold mold, string feature) {
+            return base.Channel.IsInWhiteNotesAsync(mold, feature);
+        }
+        
+        public BlackNote[] GetBlackNoteList() {
+            return base.Channel.GetBlackNoteList();
+        }
+        
+        public System.Threading.Tasks.Task<BlackNote[]> GetBlackNoteListAsync() {
+            return base.Channel.GetBlackNoteListAsync();
+        }
+        
+        public bool IsInBlackNotes(QueryMold mold, string feature) {
+            return base.Channel.IsInBlackNotes(mold, feature);
+        }
+        
+        public System.Threading.Tasks.Task<bool> IsInBlackNotesAsync(QueryMold mold, string feature) {
+            return base.Channel.IsInBlackNotesAsync(mold, feature);
+        }
+    }
+}

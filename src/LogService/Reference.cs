@@ -68,3 +68,74 @@ namespace QueryCilent.LogService {
         格式错误 = 6,
     }
 }
+namespace QueryCilent.LogService {
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="LogLevel", Namespace="http://schemas.datacontract.org/2004/07/ElriVia.Query.Log")]
+    public enum LogLevel : int {
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Info = 0,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Error = 1,
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
+    [System.Runtime.Serialization.DataContractAttribute(Name="QueryInfo", Namespace="http://schemas.datacontract.org/2004/07/ElriVia.Query.Log")]
+    public class QueryInfo {
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string Feature { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public int FirmId { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public LogLevel Level { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public QueryMold Mold { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public System.DateTime OptionDate { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public int ProductId { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public QueryResultMold Result { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public int SeriesId { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string code { get; set; }
+        
+        [System.Runtime.Serialization.DataMemberAttribute()]
+        public string remarks { get; set; }
+    }
+    
+    [System.Diagnostics.DebuggerStepThroughAttribute()]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    public class QueryLogServiceClient : System.ServiceModel.ClientBase<QueryCilent.LogService.IQueryLogService>, QueryCilent.LogService.IQueryLogService {
+        
+        public QueryLogServiceClient() {
+        }
+        
+        public bool Insert(QueryInfo info) {
+            return base.Channel.Insert(info);
+        }
+        
+        public System.Threading.Tasks.Task<bool> InsertAsync(QueryInfo info) {
+            return base.Channel.InsertAsync(info);
+        }
+        
+        public int TestConn(string token) {
+            return base.Channel.TestConn(token);
+        }
+        
+        public System.Threading.Tasks.Task<int> TestConnAsync(string token) {
+            return base.Channel.TestConnAsync(token);
+        }
+    }
+}

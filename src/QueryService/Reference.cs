@@ -72,5 +72,25 @@ namespace QueryCilent.QueryService {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         Others = 8,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        Core = 9,
+    }
+    
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
+    [System.ServiceModel.ServiceContractAttribute(ConfigurationName="QueryService.IQueryService")]
+    public interface IQueryService {
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IQueryService/Query", ReplyAction="http://tempuri.org/IQueryService/QueryResponse")]
+        ShowenInfo[] Query(int productId, QueryMold mold);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IQueryService/Query", ReplyAction="http://tempuri.org/IQueryService/QueryResponse")]
+        System.Threading.Tasks.Task<ShowenInfo[]> QueryAsync(int productId, QueryMold mold);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IQueryService/TestConn", ReplyAction="http://tempuri.org/IQueryService/TestConnResponse")]
+        int TestConn(string token);
+        
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IQueryService/TestConn", ReplyAction="http://tempuri.org/IQueryService/TestConnResponse")]
+        System.Threading.Tasks.Task<int> TestConnAsync(string token);
     }
 }

@@ -52,7 +52,7 @@ namespace QueryCilent
                 var firmInfoResult = package.InfoList.FirstOrDefault(q => q.ReturnMold == ReturnMold.None && q.QueryTargetMold == FlgMold.Firm);
                 if (firmInfoResult != null && !String.IsNullOrEmpty(firmInfoResult.Info))
                 {
-                    retString = SelritorIntercept.getReString(retString, firmInfoResult.Info, int.Parse(package.InfoList[2].ToString()));
+                    retString = SelritorIntercept.getReString(retString, firmInfoResult.Info, package.InfoList[2].ContestId);
                     responseContent += string.Format(retString, firmInfoResult.Info);
                 
                 }

@@ -46,6 +46,9 @@ public sealed class Site : IDisposable
         return (reply ?? Encoding.UTF8).GetString(bytes);
     }
 
+    // A code of the stand-ins' batch from..to that no earlier run has queried.
+    public static string Fresh(string batch = "100") => batch + Random.Shared.NextInt64(100_000_000_000).ToString("D11");
+
     public static string Md5(string s) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(s))).ToLowerInvariant();
 
     // WeChat signs a call with sha1 over the sorted token, timestamp and nonce.
@@ -62,6 +65,10 @@ public sealed class Site : IDisposable
             $"<xml><ToUserName>svc</ToUserName><FromUserName>{openid}</FromUserName><CreateTime>1700000000</CreateTime>{inner}</xml>"), "text/xml");
 
     public static string WeChatText(string openid, string text) => WeChat(openid, $"<MsgType>text</MsgType><Content>{text}</Content>");
+
+    public static string Soap(string service, string contract, string body) =>
+        Post(service, Encoding.UTF8.GetBytes($"<s:Envelope xmlns:s=\"http://schemas.xmlsoap.org/soap/envelope/\"><s:Body><Query xmlns=\"http://tempuri.org/\">{body}</Query></s:Body></s:Envelope>"),
+            "text/xml; charset=utf-8", null, $"\"http://tempuri.org/{contract}/Query\"");
 
     public static string Sms(string mobile, string message)
     {

@@ -266,11 +266,6 @@ namespace QueryCilent
 
             package.Query("");
 
-            if (code.Length == 12)
-            {
-               return package.InfoList[0].Info.Replace("\r\n", "").Replace("颜色信息请参考下图：", "").Remove(15, 13).Insert(15, "，").Replace("二维码", "");
-            }
-            else
             {
                 IEnumerable<ShowenInfo> queryInfo = package.InfoList.Where(p => p.QueryTargetMold == FlgMold.QueryResult);
                 string codeQueryResponse = (queryInfo.FirstOrDefault(x => x.ReturnMold == ReturnMold.Others) ?? new ShowenInfo() { Info = "?" }).Info.Trim();

@@ -261,7 +261,7 @@ namespace QueryCilent
 
         public string getMessage(string mesg,string feature)
         {
-            string url =  string.Format("http://203.0.113.10:7770/WeixinService.asmx/Query?code={0}&feature={1}", HttpUtility.UrlEncode(mesg), HttpUtility.UrlEncode(feature));
+            string url =  string.Format(System.Configuration.ConfigurationManager.AppSettings["WeixinServiceUrl"], HttpUtility.UrlEncode(mesg), HttpUtility.UrlEncode(feature));
             WebClient wc = new WebClient();
 
             wc.Headers.Add("Content-Type", "application/x-www-form-urlencoded");

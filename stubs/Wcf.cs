@@ -70,21 +70,30 @@ static class Wcf
     static string QueryCode(string code)
     {
         if (code == null || code.Length != 14 || !code.All(char.IsAsciiDigit)) return "e";
-        var batch = Data("codes.json").EnumerateArray().Select((b, i) => (b, i)).FirstOrDefault(x =>
-            string.CompareOrdinal(code, x.b.GetProperty("from").GetString()) >= 0 && string.CompareOrdinal(code, x.b.GetProperty("to").GetString()) <= 0);
-        if (batch.b.ValueKind == JsonValueKind.Undefined) return "u";
-        if (batch.b.TryGetProperty("cancelled", out var cancelled) && cancelled.GetBoolean()) return "d";
-        (int Count, DateTime First) seen;
-        lock (queried)
-        {
-            seen = queried.TryGetValue(code, out var s) ? s : (0, DateTime.Now);
-            queried[code] = (seen.Count + 1, seen.First);
-        }
-        string Field(string name) => batch.b.TryGetProperty(name, out var v) ? v.GetString() : "";
+        var batch = Batch(Data("codes.json").EnumerateArray(), code);
+        if (batch.ValueKind == JsonValueKind.Undefined) return "u";
+        if (batch.TryGetProperty("cancelled", out var cancelled) && cancelled.GetBoolean()) return "d";
+        var seen = Count(code);
+        string Field(string name) => batch.TryGetProperty(name, out var v) ? v.GetString() : "";
         var image = Field("image");
         return string.Join(";", Math.Min(seen.Count, 9).ToString(), seen.First.ToString("yyyyMMddHHmm"),
-            batch.b.GetProperty("product").GetInt32().ToString(), batch.i.ToString(), image.Length > 0 ? "2" : "1",
+            batch.GetProperty("product").GetInt32().ToString(), batch.GetProperty("from").GetString(), image.Length > 0 ? "2" : "1",
             image, Field("colour"), Field("image2"), Field("image3"));
+    }
+
+    // The batch (from..to) of a list that holds a code, or an Undefined element.
+    public static JsonElement Batch(IEnumerable<JsonElement> batches, string code) => batches.FirstOrDefault(b =>
+        string.CompareOrdinal(code, b.GetProperty("from").GetString()) >= 0 && string.CompareOrdinal(code, b.GetProperty("to").GetString()) <= 0);
+
+    // How often a code was queried before, and when first; each call counts one more.
+    public static (int Count, DateTime First) Count(string key)
+    {
+        lock (queried)
+        {
+            var seen = queried.TryGetValue(key, out var s) ? s : (Count: 0, First: DateTime.Now);
+            queried[key] = (seen.Count + 1, seen.First);
+            return seen;
+        }
     }
 
     static string Products(int productId)

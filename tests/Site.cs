@@ -47,7 +47,8 @@ public sealed class Site : IDisposable
     }
 
     // A code of the stand-ins' batch from..to that no earlier run has queried.
-    public static string Fresh(string batch = "100") => batch + Random.Shared.NextInt64(100_000_000_000).ToString("D11");
+    public static string Fresh(string batch = "100", int length = 14) =>
+        batch + string.Concat(Enumerable.Range(0, length - batch.Length).Select(_ => Random.Shared.Next(10)));
 
     public static string Md5(string s) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(s))).ToLowerInvariant();
 

@@ -72,7 +72,7 @@ namespace QueryCilent.CodeVerify
         {
 
 
-            string urlType = string.Format("http://203.0.113.10:8778/api/Default/Get?codeStr={0}", mesg);
+            string urlType = string.Format(System.Configuration.ConfigurationManager.AppSettings["CodeTypeUrl"], mesg);
             HttpWebRequest requestType = (HttpWebRequest)WebRequest.Create(urlType);
             HttpWebResponse responseType = (HttpWebResponse)requestType.GetResponse();
             Stream resStreamType = responseType.GetResponseStream();
@@ -105,7 +105,7 @@ namespace QueryCilent.CodeVerify
         {
 
 
-            string urlType = string.Format("http://203.0.113.10:8778/api/Default/Get?codeStr={0}", mesg);
+            string urlType = string.Format(System.Configuration.ConfigurationManager.AppSettings["CodeTypeUrl"], mesg);
             HttpWebRequest requestType = (HttpWebRequest)WebRequest.Create(urlType);
             HttpWebResponse responseType = (HttpWebResponse)requestType.GetResponse();
             Stream resStreamType = responseType.GetResponseStream();

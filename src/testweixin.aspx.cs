@@ -269,6 +269,7 @@ namespace QueryCilent
               Stream myResponseStream = wc.OpenRead(url);
               StreamReader myStreamReader = new StreamReader(myResponseStream, System.Text.Encoding.UTF8);
               string retString = myStreamReader.ReadToEnd();
+              myStreamReader.Close();
        
               string temp = retString.Remove(0, retString.IndexOf("http://codequery.example/\">"));
               string queryResult = temp.Replace("</string>", "").Replace("http://codequery.example/\">", "");

@@ -55,6 +55,7 @@ public class OutsideHostTests
         Assert.Contains("<MsgType><![CDATA[text]]></MsgType><Content><![CDATA[恭喜！所查验的号码，已通过本平台诚信认证。您查询的是示例企业出品的正牌产品。示例涂料]]>", text);
         var news = Site.WeChatText("openid-2", Site.Fresh("200"));
         Assert.Contains("<Description><![CDATA[恭喜！所查验的号码，已通过本平台诚信认证。您查询的是彩标企业出品的正牌产品。彩标商品]]></Description><PicUrl><![CDATA[http://img.codequery.example/label2.png]]>", news);
+        Assert.Contains("<Content><![CDATA[对不起！您输入的号码不存在。谨防假冒。]]>", Site.WeChatText("openid-2", "99000000000001"));
     }
 
     [Fact]

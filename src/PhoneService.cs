@@ -12,6 +12,7 @@ using QueryCilent.QueryService;
 
 namespace QueryCilent
 {
+    [System.ServiceModel.ServiceBehavior(InstanceContextMode = System.ServiceModel.InstanceContextMode.PerCall)]
     public class PhoneService : IPhoneService
     {
         string retString = "您查询的是 {0} 正牌出品的 {1} ，谢谢使用。";

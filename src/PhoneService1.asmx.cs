@@ -83,7 +83,7 @@ namespace QueryCilent
             }
             else
             {
-                con = new SqlConnection("Data Source=203.0.113.10;Initial Catalog=ProductQuery;User ID=YOUR_DB_USER;Password=YOUR_DB_PASSWORD;");
+                con = new SqlConnection(myConn);
                 con.Open();
                 string sql = "select qita from fwm where code = @code";
                 SqlCommand cmd = new SqlCommand(sql, con);

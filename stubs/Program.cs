@@ -5,6 +5,7 @@
 using System.Text;
 
 Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+Tds.Start(Path.Combine("data", "seed.sql"));
 var builder = WebApplication.CreateSlimBuilder();
 builder.Logging.ClearProviders();
 builder.WebHost.UseUrls("http://127.0.0.1:8090");

@@ -5,7 +5,6 @@
 //   products.example /Wlser/Service.asmx/getOldProduct_12       the 12-digit product service (JSON)
 //   verify.example /sms/querydSMSapi.php                        the old SMS query service (GB2312)
 //   2d.4d4c.com /s.php                                          the 4D4C page for 12-digit codes (HTML)
-using System.Security;
 using System.Text;
 using System.Text.Json;
 using System.Web;

@@ -51,7 +51,7 @@ static class Tds
                 {
                     case 0x12: PreLogin(reply); break;
                     case 0x10: Login(reply); break;
-                    case 0x01: Run(reply, Encoding.Unicode.GetString(message, Headers(message), message.Length - Headers(message)), new()); break;
+                    case 0x01: Run(reply, Encoding.Unicode.GetString(message[Headers(message)..]), new()); break;
                     case 0x03: Rpc(reply, message); break;
                     case 0x06: Done(reply, 0xFD, 0x20, 0); break;
                     default: Error(reply, $"packet type 0x{type:X2} is not supported"); break;

@@ -4,13 +4,11 @@ using Xunit;
 [Collection("site")]
 public class DatabaseTests
 {
-    static readonly string Token = Site.Md5("r1elrivia");
-
     static string Phone(string code, string encode) => Site.Get($"PhoneService1.asmx/Query?code={code}&phoneNumber=021555&encode={encode}");
 
     static string PhoneSvc(string code) => Site.Soap("PhoneService.svc", "IPhoneService", $"<code>{code}</code><phoneNumber>021555</phoneNumber>");
 
-    static string ByOpenid(string code) => Site.Get($"QueryCodeService.asmx/QueryCodeByOpenid?code={code}&aid=601&random=r1&token={Token}&xy=31,121&openid=o9");
+    static string ByOpenid(string code) => Site.Get($"QueryCodeService.asmx/QueryCodeByOpenid?code={code}&aid=601&random=r1&token={Site.Token}&xy=31,121&openid=o9");
 
     [Fact]
     public void PhoneQueryAnswersTheCodesQita() =>

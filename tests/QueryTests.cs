@@ -6,8 +6,6 @@ public class QueryTests
 {
     static string Weixin(string code, string feature = "openid-1") => Site.Get($"WeixinService.asmx/Query?code={code}&feature={feature}");
 
-    static readonly string Token = Site.Md5("r1elrivia");
-
     [Fact]
     public void WeixinQueryFirstThenRepeat()
     {
@@ -46,15 +44,15 @@ public class QueryTests
     [Fact]
     public void QueryCodeForProductChecksTokenAndAddsProduct()
     {
-        Assert.Matches(@">0:\d{12};示例涂料<", Site.Get($"QueryCodeService.asmx/QueryCodeForProduct?code={Site.Fresh()}&aid=1&random=r1&token={Token}"));
-        Assert.Contains(">error;Error token<", Site.Get($"QueryCodeService.asmx/QueryCodeForProduct?code={Site.Fresh()}&aid=1&random=r2&token={Token}"));
+        Assert.Matches(@">0:\d{12};示例涂料<", Site.Get($"QueryCodeService.asmx/QueryCodeForProduct?code={Site.Fresh()}&aid=1&random=r1&token={Site.Token}"));
+        Assert.Contains(">error;Error token<", Site.Get($"QueryCodeService.asmx/QueryCodeForProduct?code={Site.Fresh()}&aid=1&random=r2&token={Site.Token}"));
     }
 
     [Fact]
     public void QueryCodeByOpenidOtherAid()
     {
         var code = Site.Fresh();
-        var json = Site.Get($"QueryCodeService.asmx/QueryCodeByOpenid?code={code}&aid=5&random=r1&token={Token}&xy=31,121&openid=o1");
+        var json = Site.Get($"QueryCodeService.asmx/QueryCodeByOpenid?code={code}&aid=5&random=r1&token={Site.Token}&xy=31,121&openid=o1");
         Assert.Contains("\"id\": \"-7\"", json);
         Assert.Contains("\"result\": \"The Other Err Code 0\"", json);
         Assert.Contains($"\"code\": \"{code}\"", json);

@@ -50,6 +50,9 @@ public sealed class Site : IDisposable
     public static string Fresh(string batch = "100", int length = 14) =>
         batch + string.Concat(Enumerable.Range(0, length - batch.Length).Select(_ => Random.Shared.Next(10)));
 
+    // QueryCodeService's token for random "r1": md5(random + "elrivia").
+    public static readonly string Token = Md5("r1elrivia");
+
     public static string Md5(string s) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(s))).ToLowerInvariant();
 
     // WeChat signs a call with sha1 over the sorted token, timestamp and nonce.

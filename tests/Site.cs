@@ -19,10 +19,16 @@ public sealed class Site : IDisposable
         serve = Process.Start(new ProcessStartInfo("bash", Path.Combine(root, "serve")) { WorkingDirectory = root });
         for (var i = 0; i < 600 && !serve.HasExited; i++)
         {
-            if (Answers() && Get("WeixinService.asmx/TestConn?text=up").Contains("up")) return;
+            if (Ready()) return;
             Thread.Sleep(1000);
         }
         throw new Exception("./serve did not start");
+    }
+
+    // nginx answers 502 until fastcgi-mono-server4 has loaded the site.
+    static bool Ready()
+    {
+        try { return Answers() && Get("WeixinService.asmx/TestConn?text=up").Contains("up"); } catch (AggregateException) { return false; }
     }
 
     static bool Answers()

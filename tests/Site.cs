@@ -14,15 +14,15 @@ public sealed class Site : IDisposable
 
     public Site()
     {
-        if (Answers()) return;
         var root = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../.."));
-        serve = Process.Start(new ProcessStartInfo("bash", Path.Combine(root, "serve")) { WorkingDirectory = root });
-        for (var i = 0; i < 600 && !serve.HasExited; i++)
+        if (!Answers()) serve = Process.Start(new ProcessStartInfo("bash", Path.Combine(root, "serve")) { WorkingDirectory = root });
+        for (var i = 0; i < 600 && serve is not { HasExited: true }; i++)
         {
             if (Ready()) return;
             Thread.Sleep(1000);
         }
-        throw new Exception("./serve did not start");
+        var log = Path.Combine(root, "run/mono.log");
+        throw new Exception("./serve did not start; run/mono.log: " + (File.Exists(log) ? File.ReadAllText(log) : "none"));
     }
 
     // nginx answers 502 until fastcgi-mono-server4 has loaded the site.

@@ -100,14 +100,15 @@ static class Wcf
     {
         var a = $"{Contracts}QueryService";
         var items = new List<(string Info, string Target, string Return)>();
+        var contestId = 0;
         if (Data("products.json").TryGetProperty(productId.ToString(), out var p))
         {
+            contestId = p.GetProperty("contestId").GetInt32();
             items.Add((p.GetProperty("firm").GetString(), "Firm", "None"));
             items.Add((p.GetProperty("product").GetString(), "Product", "None"));
             items.Add((p.GetProperty("series").GetString(), "Series", "None"));
             items.AddRange(p.GetProperty("lines").EnumerateArray().Select(l => (l.GetString(), "Others", "Text")));
         }
-        var contestId = items.Count > 0 ? p.GetProperty("contestId").GetInt32() : 0;
         return string.Concat(items.Select(i =>
             $"<a:ShowenInfo xmlns:a=\"{a}\"><a:ContestId>{contestId}</a:ContestId><a:Info>{Escape(i.Info)}</a:Info><a:QueryTargetMold>{i.Target}</a:QueryTargetMold><a:ReturnMold>{i.Return}</a:ReturnMold></a:ShowenInfo>"));
     }

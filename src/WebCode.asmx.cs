@@ -351,7 +351,7 @@ namespace QueryCilent
                     ReturnMold = ReturnMold.None,
                 });
             }
-            if (Code.Length == 15 && Code.Substring(0, 1) != "0")
+            else if (Code.Length == 15 && Code.Substring(0, 1) != "0")
             {
                 InfoList.Add(new ShowenInfo
                 {

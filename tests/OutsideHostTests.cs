@@ -33,6 +33,16 @@ public class OutsideHostTests
     }
 
     [Fact]
+    public void WebServiceSvcQueryTwelveDigitCode()
+    {
+        var xml = Site.Soap("WebService.svc", "IWebService", $"<IpAddress>127.0.0.1</IpAddress><Code>{Twelve()}</Code><aid>1</aid>");
+        Assert.Contains("<d5p1:Info>0</d5p1:Info><d5p1:QueryTargetMold>QueryResult</d5p1:QueryTargetMold>", xml);
+        Assert.Contains("<d5p1:Info>示例商品</d5p1:Info><d5p1:QueryTargetMold>Product</d5p1:QueryTargetMold>", xml);
+        Assert.Contains("<d5p1:Info>示例企业</d5p1:Info><d5p1:QueryTargetMold>Firm</d5p1:QueryTargetMold>", xml);
+        Assert.DoesNotContain("QueryTargetMold>Others<", xml);
+    }
+
+    [Fact]
     public void SmsOldServiceForFifteenDigits()
     {
         var code = Old();

@@ -309,9 +309,9 @@ namespace QueryCilent
         {
             try
             {
-                // The log path is the site root. HttpContext.Current is null outside a request
-                // thread, and the resulting exception is swallowed, so the method returns false.
-                FileStream fs = new FileStream(HttpContext.Current.Server.MapPath("/log.txt"), FileMode.Append);
+                // The log is kept in App_Data, which the site does not serve. HttpContext.Current is null
+                // outside a request thread, and the resulting exception is swallowed, so the method returns false.
+                FileStream fs = new FileStream(HttpContext.Current.Server.MapPath("~/App_Data/log.txt"), FileMode.Append);
                 StreamWriter sw = new StreamWriter(fs);
                 sw.WriteLine(DateTime.Now + ":" + str);
                 sw.Flush();
@@ -336,8 +336,8 @@ namespace QueryCilent
         {
             try
             {
-                // file is added to the site root path as it is.
-                FileStream fs = new FileStream(HttpContext.Current.Server.MapPath("/" + file), FileMode.Append);
+                // file is added to the App_Data path as it is.
+                FileStream fs = new FileStream(HttpContext.Current.Server.MapPath("~/App_Data/" + file), FileMode.Append);
                 StreamWriter sw = new StreamWriter(fs);
                 sw.WriteLine(DateTime.Now + ":" + str);
                 sw.Flush();

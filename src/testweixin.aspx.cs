@@ -298,7 +298,7 @@ namespace QueryCilent
         {
             try
             {
-                FileStream fs = new FileStream(Server.MapPath("/bugLog.txt"), FileMode.Append);
+                FileStream fs = new FileStream(Server.MapPath("~/App_Data/bugLog.txt"), FileMode.Append);
                 StreamWriter m_streamWriter = new StreamWriter(fs);
                 m_streamWriter.WriteLine(str);
                 m_streamWriter.Flush();

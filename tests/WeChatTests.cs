@@ -15,6 +15,16 @@ public class WeChatTests
         Assert.DoesNotContain("<xml>", Site.Post("testweixin.aspx?signature=x&timestamp=1&nonce=2",
             System.Text.Encoding.UTF8.GetBytes("<xml><MsgType>text</MsgType><Content>1</Content></xml>"), "text/xml"));
 
+    [Fact]
+    public void LogsAreNotServed()
+    {
+        var user = "user-" + Site.Fresh();
+        Assert.Contains(user, Site.WeChatText(user, "1"));
+        Site.Soap("PhoneService.svc", "IPhoneService", $"<code>123</code><phoneNumber>{user}</phoneNumber>");
+        foreach (var log in new[] { "bugLog.txt", "log.txt", "App_Data/bugLog.txt", "App_Data/log.txt" })
+            Assert.DoesNotContain(user, Site.Http.GetAsync(log).Result.Content.ReadAsStringAsync().Result);
+    }
+
     [Theory]
     [InlineData("<MsgType>text</MsgType><Content>客服电话</Content>", "咨询电话")]
     [InlineData("<MsgType>text</MsgType><Content>星禾</Content>", "星禾微官网")]

@@ -39,6 +39,7 @@ namespace QueryCilent
         SqlConnection con = null;
         public static string myConn = WebConfigurationManager.ConnectionStrings["PhoneQueryConnectionString"].ConnectionString;
         public static string charset = System.Configuration.ConfigurationManager.AppSettings["Charset"];
+        private static string signSalt = System.Configuration.ConfigurationManager.AppSettings["SignSalt"];
 
         [WebMethod]
         public string HelloWorld()
@@ -55,7 +56,7 @@ namespace QueryCilent
         public void Query(string code, string phoneNumber, string encode)
         {
             var messclass = new MessClass();
-            var messg = md5(code + "YOUR_SIGN_SALT", 32);
+            var messg = md5(code + signSalt, 32);
             if (encode != messg)
             {
                 messclass.message = "4";

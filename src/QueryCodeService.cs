@@ -17,6 +17,7 @@ namespace QueryCilent
     public class QueryCodeService : System.Web.Services.WebService
     {
         private int[] CodeLengthArr = new int[] { 14, 15 }; 
+        private static string tokenKey = System.Configuration.ConfigurationManager.AppSettings["TokenKey"];
         #region 2016-10-26申请的服务
         /// <summary>
         /// 查询服务
@@ -94,7 +95,7 @@ namespace QueryCilent
         [WebMethod]
         public string QueryCodeForProduct(string code, string aid, string random, string token)
         {
-            string check = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(random + "elrivia", "MD5").ToLower();
+            string check = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(random + tokenKey, "MD5").ToLower();
             if (check != token)
             {
                 return "error;Error token";
@@ -161,7 +162,7 @@ namespace QueryCilent
             JsonTest jTest = new JsonTest();
             jTest.code = code;
             //被拦截方唯一认证口令
-            string check = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(random + "elrivia", "MD5").ToLower();
+            string check = System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(random + tokenKey, "MD5").ToLower();
             if (check != token)
             {
                 jTest.id = "-3";

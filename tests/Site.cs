@@ -56,7 +56,7 @@ public sealed class Site : IDisposable
     public static string Fresh(string batch = "100", int length = 14) =>
         batch + string.Concat(Enumerable.Range(0, length - batch.Length).Select(_ => Random.Shared.Next(10)));
 
-    // QueryCodeService's token for random "r1": md5(random + "elrivia").
+    // QueryCodeService's token for random "r1": md5(random + the appSetting TokenKey, "elrivia").
     public static readonly string Token = Md5("r1elrivia");
 
     public static string Md5(string s) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(s))).ToLowerInvariant();

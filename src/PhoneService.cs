@@ -32,7 +32,7 @@ namespace QueryCilent
             QueryPackage package = new QueryPackage
             {
                 Code = code,
-                Feature = phoneNumber == "Keep Line" ? phoneNumber : (phoneNumber.Length > 8 ? phoneNumber.Substring(0) : phoneNumber),
+                Feature = phoneNumber == "Keep Line" ? phoneNumber : (phoneNumber != null && phoneNumber.Length > 8 ? phoneNumber.Substring(0) : phoneNumber),
                 QueryMold = LogService.QueryMold.Phone,
             };
             SelritorIntercept.WriteTxt("PhoneServer.Query:log phone2:" + phoneNumber + "\t" + package);

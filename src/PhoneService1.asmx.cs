@@ -73,7 +73,7 @@ namespace QueryCilent
             QueryPackage package = new QueryPackage
             {
                 Code = code,
-                Feature = phoneNumber == "Keep Line" ? phoneNumber : (phoneNumber.Length > 8 ? phoneNumber.Substring(0) : phoneNumber),
+                Feature = phoneNumber == "Keep Line" ? phoneNumber : (phoneNumber != null && phoneNumber.Length > 8 ? phoneNumber.Substring(0) : phoneNumber),
                 QueryMold = LogService.QueryMold.Phone,
             };
             SelritorIntercept.WriteTxt("PhoneServer.Query:log phone2:" + phoneNumber + "\t" + package);
@@ -85,12 +85,18 @@ namespace QueryCilent
             else
             {
                 con = new SqlConnection(myConn);
-                con.Open();
-                string sql = "select qita from fwm where code = @code";
-                SqlCommand cmd = new SqlCommand(sql, con);
-                cmd.Parameters.AddWithValue("@code", code);
-                result = cmd.ExecuteScalar().ToString();
-                con.Close();
+                try
+                {
+                    con.Open();
+                    string sql = "select qita from fwm where code = @code";
+                    SqlCommand cmd = new SqlCommand(sql, con);
+                    cmd.Parameters.AddWithValue("@code", code);
+                    result = Convert.ToString(cmd.ExecuteScalar());
+                }
+                finally
+                {
+                    con.Close();
+                }
                 messclass.message = result;
                 convertJson(JsonConvert.SerializeObject(messclass));
             }
@@ -124,9 +130,9 @@ namespace QueryCilent
                     {
                         jToken.Append("\"");
                         jToken.Append(dt.Columns[j].ColumnName);
-                        jToken.Append("\":\"");
-                        jToken.Append(dt.Rows[i][j].ToString());
-                        jToken.Append("\",");
+                        jToken.Append("\":");
+                        jToken.Append(JsonConvert.ToString(dt.Rows[i][j].ToString()));
+                        jToken.Append(",");
                     }
                     jToken.Remove(jToken.Length - 1, 1);
                     jToken.Append("},");

@@ -15,6 +15,10 @@ public class DatabaseTests
         Assert.Equal("{\"message\":\"正品，示例涂料，2026年批次\"}", Phone("10000000000001", Site.Md5("10000000000001YOUR_SIGN_SALT")));
 
     [Fact]
+    public void PhoneQueryCodeNotInTable() =>
+        Assert.Equal("{\"message\":\"\"}", Phone("10000000000099", Site.Md5("10000000000099YOUR_SIGN_SALT")));
+
+    [Fact]
     public void PhoneQueryChecksSignThenLength()
     {
         Assert.Equal("{\"message\":\"4\"}", Phone("10000000000001", Site.Md5("10000000000001")));

@@ -215,14 +215,21 @@ namespace QueryCilent
                 {
                     result = "code;error";
                     var logClient = new LogServiceClient();
-                    logClient.Open();
-                    logClient.InsertSystemLog(new QueryCilent.AdminLogService.SystemLog()
+                    try
                     {
-                        Level = LogLevel.Error,
-                        Info = "Some error occur on query phonr \r\n:\t" + ex.Message,
-                        OptionDate = DateTime.Now
-                    });
-                    logClient.Close();
+                        logClient.Open();
+                        logClient.InsertSystemLog(new QueryCilent.AdminLogService.SystemLog()
+                        {
+                            Level = LogLevel.Error,
+                            Info = "Some error occur on query phonr \r\n:\t" + ex.Message,
+                            OptionDate = DateTime.Now
+                        });
+                        logClient.Close();
+                    }
+                    catch (Exception)
+                    {
+                        logClient.Abort();
+                    }
                     SelritorIntercept.WriteTxt("PhoneServer.Query:" + ex.Message);
                     SelritorIntercept.WriteTxt("PhoneServer.Query:" + ex.StackTrace);
                 }

@@ -201,22 +201,29 @@ namespace QueryCilent
                 string dnsHost = Dns.GetHostName();
 
                 QueryLogServiceClient logClient = new QueryLogServiceClient();
-                logClient.Open();
-
-                logClient.Insert(new QueryCilent.LogService.QueryInfo()
+                try
                 {
-                    code = code,
-                    Feature = number,
-                    Result = resultMold,
-                    FirmId = 0,
-                    SeriesId = 0,
-                    Level = LogLevel.Info,
-                    Mold = QueryCilent.LogService.QueryMold.ShotMsg,
-                    OptionDate = DateTime.Now,
-                    remarks = "From " + dnsHost
-                });
+                    logClient.Open();
 
-                logClient.Close();
+                    logClient.Insert(new QueryCilent.LogService.QueryInfo()
+                    {
+                        code = code,
+                        Feature = number,
+                        Result = resultMold,
+                        FirmId = 0,
+                        SeriesId = 0,
+                        Level = LogLevel.Info,
+                        Mold = QueryCilent.LogService.QueryMold.ShotMsg,
+                        OptionDate = DateTime.Now,
+                        remarks = "From " + dnsHost
+                    });
+
+                    logClient.Close();
+                }
+                catch (Exception)
+                {
+                    logClient.Abort();
+                }
                 #endregion
 
             }

@@ -75,12 +75,20 @@ namespace QueryCilent
                         ReturnMold = ReturnMold.Others,
                     });
                     QueryLogServiceClient logClinet = new QueryLogServiceClient();
-                    logClinet.Insert(new QueryInfo
+                    try
                     {
-                        OptionDate = DateTime.Now,
-                        Level = LogLevel.Error,
-                        remarks = exp.Message
-                    });
+                        logClinet.Insert(new QueryInfo
+                        {
+                            OptionDate = DateTime.Now,
+                            Level = LogLevel.Error,
+                            remarks = exp.Message
+                        });
+                        logClinet.Close();
+                    }
+                    catch (Exception)
+                    {
+                        logClinet.Abort();
+                    }
                 }
             }
             else
@@ -96,9 +104,9 @@ namespace QueryCilent
         }
         private void Add4d4cLog()
         {
+            QueryLogServiceClient logClinet = new QueryLogServiceClient();
             try
             {
-                QueryLogServiceClient logClinet = new QueryLogServiceClient();
                 QueryResultMold qResult = QueryResultMold.All;
                 var info = InfoList[0].Info;
                 if (info.Contains("数据库中无此数码"))
@@ -132,17 +140,19 @@ namespace QueryCilent
                     Mold = this.QueryMold,
                     code = this.Code,
                 });
+                logClinet.Close();
             }
             catch (Exception)
             {
+                logClinet.Abort();
             }
 
         }
         private void AddLog()
         {
+            var logClinet = new QueryLogServiceClient();
             try
             {
-                var logClinet = new QueryLogServiceClient();
                 var resultMold = QueryResultMold.All;
                 var codeQueryResponse = InfoList[0].Info;
                 if (codeQueryResponse == "0" || codeQueryResponse == "z")
@@ -180,9 +190,11 @@ namespace QueryCilent
                     code = this.Code,
                     remarks = remarks,
                 });
+                logClinet.Close();
             }
             catch (Exception)
             {
+                logClinet.Abort();
             }
         }
         /// <summary>

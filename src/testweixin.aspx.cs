@@ -457,7 +457,8 @@ namespace QueryCilent
             parser.KeepTag(new string[] { "img" });
             string ret = parser.Text();
             queryMessage[0] = ret.Split(new char[] { '<' })[0];
-            queryMessage[1] = "http://2d.4d4c.com/" + ret.Split(new char[] { '\'' })[1];
+            string[] quoted = ret.Split(new char[] { '\'' });
+            queryMessage[1] = quoted.Length > 1 ? "http://2d.4d4c.com/" + quoted[1] : "";
 
             return queryMessage;
         }

@@ -4,7 +4,7 @@
 //   www.oldcode-service.example /wlzs/wlser/Service.asmx/getOldDate  the old-code service (JSON in [ ])
 //   products.example /Wlser/Service.asmx/getOldProduct_12       the 12-digit product service (JSON)
 //   verify.example /sms/querydSMSapi.php                        the old SMS query service (GB2312)
-//   2d.4d4c.com /s.php                                          the 4D4C page for 12-digit codes (HTML)
+//   2d.4d4c.com /s.php                                          the 4D4C page for 12-digit codes (HTML; a label image for known codes)
 using System.Text;
 using System.Text.Json;
 using System.Web;
@@ -46,12 +46,14 @@ static class Hosts
             case "2d.4d4c.com/s.php":
                 var f = form["f"] ?? "";
                 var page = "数据库中无此数码，是假货。";
+                var label = "";
                 if (f.Length == 12 && Find(old.GetProperty("twelve").EnumerateArray(), f) is { } known)
                 {
                     var (n, at) = Wcf.Count("4d4c" + f);
                     page = n == 0 ? $"正确查询，您查询的是{known.comp}的{known.product}。" : $"该数码已被查询过{n}次，首次查询时间：{at:yyyy-MM-dd HH:mm}。";
+                    label = $"<img src='img/{HttpUtility.UrlEncode(f)}.png'>";
                 }
-                return Text($"<html><body><p>{page}</p><img src='img/{HttpUtility.UrlEncode(f)}.png'></body></html>", "text/html; charset=utf-8");
+                return Text($"<html><body><p>{page}</p>{label}</body></html>", "text/html; charset=utf-8");
         }
         return (404, "text/plain", Encoding.UTF8.GetBytes($"no stand-in for {host}{path}"));
     }

@@ -75,5 +75,6 @@ public class OutsideHostTests
         var news = Site.WeChatText("openid-2", code);
         Assert.Contains($"<Title><![CDATA[4D4C]]></Title> <Description><![CDATA[正确查询，您查询的是四维企业的四维商品。]]></Description><PicUrl><![CDATA[http://2d.4d4c.com/img/{code}.png]]></PicUrl><Url><![CDATA[http://2d.4d4c.com/s.php?f={code}]]>", news);
         Assert.Contains("<Description><![CDATA[该数码已被查询过1次", Site.WeChatText("openid-2", code));
+        Assert.Contains("<Description><![CDATA[数据库中无此数码，是假货。]]></Description><PicUrl><![CDATA[]]></PicUrl>", Site.WeChatText("openid-2", "999000000001"));
     }
 }

@@ -23,7 +23,8 @@ namespace QueryCilent.CodeVerify
             p.KeepTag(new string[] { "img" });
             string txt = p.Text();
             str[0] = txt.Split('<')[0];
-            str[1] = "http://verify.example/" + txt.Split('\'')[1];
+            string[] quoted = txt.Split('\'');
+            str[1] = quoted.Length > 1 ? "http://verify.example/" + quoted[1] : "";
             return str;
         }
 

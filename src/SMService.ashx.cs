@@ -150,9 +150,10 @@ namespace QueryCilent
                 reqObj.ContentType = contentType;
                 reqObj.ContentLength = bytesToPost.Length;
 
-                Stream requestStream = reqObj.GetRequestStream();
-                requestStream.Write(bytesToPost, 0, bytesToPost.Length);
-                requestStream.Close();
+                using (Stream requestStream = reqObj.GetRequestStream())
+                {
+                    requestStream.Write(bytesToPost, 0, bytesToPost.Length);
+                }
 
                 HttpWebResponse rspObj = reqObj.GetResponse() as HttpWebResponse;
                 try
@@ -176,7 +177,7 @@ namespace QueryCilent
             }
             catch (Exception)
             {
-
+                resultMold = QueryResultMold.网络异常;
             }
             finally
             {
@@ -193,7 +194,7 @@ namespace QueryCilent
                 {
                     resultMold= QueryResultMold.Ok;
                 }
-                else
+                else if (resultMold != QueryResultMold.网络异常)
                 {
                     resultMold= QueryResultMold.未找到;
                 }

@@ -78,6 +78,7 @@ namespace QueryCilent.CodeVerify
             HttpWebResponse responseType = (HttpWebResponse)requestType.GetResponse();
             Stream resStreamType = responseType.GetResponseStream();
             string responseData = new StreamReader(resStreamType).ReadToEnd();
+            responseType.Close();
 
 
             if (responseData == "false")
@@ -93,6 +94,7 @@ namespace QueryCilent.CodeVerify
                 Stream resStream = webClient.OpenRead(uri);
                 StreamReader sr = new StreamReader(resStream, System.Text.Encoding.GetEncoding("gb2312"));
                 string s = sr.ReadToEnd();
+                sr.Close();
                 s = s.Remove(s.IndexOf("& -->"));
                 s = s.Replace("<!-- response:", "");
 
@@ -111,6 +113,7 @@ namespace QueryCilent.CodeVerify
             HttpWebResponse responseType = (HttpWebResponse)requestType.GetResponse();
             Stream resStreamType = responseType.GetResponseStream();
             string responseData = new StreamReader(resStreamType).ReadToEnd();
+            responseType.Close();
 
             string[] str = new string[3] { "0", "000000000000", "0000" };
 
@@ -161,6 +164,7 @@ namespace QueryCilent.CodeVerify
             client.Open();
 
             var result = client.Query(new NewCodeQuery.QueryParameters { Ip = currentIpAddress, Code = code });
+            client.Close();
             if (result[0] == '9')
             {
                 result = "j" + result.Substring(1);

@@ -16,13 +16,13 @@ public class WeChatTests
             System.Text.Encoding.UTF8.GetBytes("<xml><MsgType>text</MsgType><Content>1</Content></xml>"), "text/xml"));
 
     [Fact]
-    public void LogsAreNotServed()
+    public async Task LogsAreNotServed()
     {
         var user = "user-" + Site.Fresh();
         Assert.Contains(user, Site.WeChatText(user, "1"));
         Site.Soap("PhoneService.svc", "IPhoneService", $"<code>123</code><phoneNumber>{user}</phoneNumber>");
         foreach (var log in new[] { "bugLog.txt", "log.txt", "App_Data/bugLog.txt", "App_Data/log.txt" })
-            Assert.DoesNotContain(user, Site.Http.GetAsync(log).Result.Content.ReadAsStringAsync().Result);
+            Assert.DoesNotContain(user, await (await Site.Http.GetAsync(log)).Content.ReadAsStringAsync());
     }
 
     [Theory]

@@ -19,14 +19,14 @@ namespace QueryCilent
         public string Query(string code, string phoneNumber)
         {
             string result = string.Empty;
-            string[] str1 = { "e", "u", "d", "j", "N", "E", "j", "-", "?", "9" };
-            string[] str2 = { "0", "1", "2", "3", "4", "5", "6", "7", "8" };
+            string[] codeOnlyResults = { "e", "u", "d", "j", "N", "E", "j", "-", "?", "9" };
+            string[] queryCountResults = { "0", "1", "2", "3", "4", "5", "6", "7", "8" };
             int[] lengths = { 12, 14, 15 };
             string hostName = Dns.GetHostName();   //获取本机名
             IPHostEntry localhost = Dns.GetHostByName(hostName);    //方法已过期，可以获取IPv4的地址
             string addr = localhost.AddressList[0].ToString();
 
-            bool fl = false;
+            bool isHeroCode = false;
 
             //记录查询日志
             QueryPackage package = new QueryPackage
@@ -46,7 +46,7 @@ namespace QueryCilent
                 {
                     if (code.Length == 15 && SelritorIntercept.ReadTxt(code))
                     {
-                        fl = true;
+                        isHeroCode = true;
                         package.Code = code.Substring(0, 14);
                         code = code.Substring(0, 14);
                     }
@@ -75,7 +75,7 @@ namespace QueryCilent
                         {
                             result = "code;error";
                         }
-                        else if (str1.Contains(qinfo.Info))
+                        else if (codeOnlyResults.Contains(qinfo.Info))
                         {
                             if (qinfo.Info == "9")
                             {
@@ -93,7 +93,7 @@ namespace QueryCilent
                             }
                             result = "oldfile;恭喜您，您已经中奖!您中的是。3。等奖!请拨打电话。速和我们联系!咨询。0。 1。 0。- 5。 5。 5。 0。 1。 2。 3。 4！;" + winningLevel;
                         }
-                        else if (str2.Contains(qinfo.Info))
+                        else if (queryCountResults.Contains(qinfo.Info))
                         {
                             if (qinfo.Info != "0")
                             {
@@ -126,7 +126,7 @@ namespace QueryCilent
                                         result += string.Format(retString, firmInfo.Info, productInfo.Info);
 
                                     }
-                                    if (fl)
+                                    if (isHeroCode)
                                     {
                                         SelritorIntercept.WriteTxt(DateTime.Now + "\t查询码:" + package.Code + ":\t" + result, "herolog.txt");
                                     }

@@ -170,9 +170,9 @@ namespace QueryCilent
         }
         //md 5 加密
         //加密类型：16位或32位
-        public string md5(string str, int code)
+        public string md5(string str, int length)
         {
-            if (code == 16) //16位MD5加密（取32位加密的9~25字符） 
+            if (length == 16) //16位MD5加密（取32位加密的9~25字符） 
             {
                 return System.Web.Security.FormsAuthentication.HashPasswordForStoringInConfigFile(str, "MD5").ToLower().Substring(8, 16);
             }

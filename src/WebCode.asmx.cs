@@ -29,7 +29,7 @@ namespace QueryCilent
         public string Feature { get; set; }
         public int? proId { get; set; }
         public static fwOldCode fdcode { get; set; }
-        internal void Query(string Code = "")
+        internal void Query(string aid = "")
         {
             InfoList = new List<ShowenInfo>();
             if (CodeLengthes.Any(l => l == this.Code.Length))
@@ -43,13 +43,13 @@ namespace QueryCilent
                         this.Code = this.Code.Substring(1);
                         isChangeCoding = true;
                     }
-                    if (string.IsNullOrEmpty(Code))
+                    if (string.IsNullOrEmpty(aid))
                     {
                         retList = QueryCode(retList, ChangeLogMold(QueryMold), Feature);
                     }
                     else
                     {
-                        retList = QueryCode(retList, ChangeLogMold(QueryMold), Feature, Code);
+                        retList = QueryCode(retList, ChangeLogMold(QueryMold), Feature, aid);
                     }
                     if (isChangeCoding)
                     {
@@ -74,20 +74,20 @@ namespace QueryCilent
                         QueryTargetMold = FlgMold.Others,
                         ReturnMold = ReturnMold.Others,
                     });
-                    QueryLogServiceClient logClinet = new QueryLogServiceClient();
+                    QueryLogServiceClient logClient = new QueryLogServiceClient();
                     try
                     {
-                        logClinet.Insert(new QueryInfo
+                        logClient.Insert(new QueryInfo
                         {
                             OptionDate = DateTime.Now,
                             Level = LogLevel.Error,
                             remarks = exp.Message
                         });
-                        logClinet.Close();
+                        logClient.Close();
                     }
                     catch (Exception)
                     {
-                        logClinet.Abort();
+                        logClient.Abort();
                     }
                 }
             }
@@ -104,7 +104,7 @@ namespace QueryCilent
         }
         private void Add4d4cLog()
         {
-            QueryLogServiceClient logClinet = new QueryLogServiceClient();
+            QueryLogServiceClient logClient = new QueryLogServiceClient();
             try
             {
                 QueryResultMold qResult = QueryResultMold.All;
@@ -129,8 +129,8 @@ namespace QueryCilent
                 {
                     qResult = QueryResultMold.网络异常;
                 }
-                logClinet.Open();
-                logClinet.Insert(new QueryInfo
+                logClient.Open();
+                logClient.Insert(new QueryInfo
                 {
                     Feature = Feature,
                     Result = qResult,
@@ -140,17 +140,17 @@ namespace QueryCilent
                     Mold = this.QueryMold,
                     code = this.Code,
                 });
-                logClinet.Close();
+                logClient.Close();
             }
             catch (Exception)
             {
-                logClinet.Abort();
+                logClient.Abort();
             }
 
         }
         private void AddLog()
         {
-            var logClinet = new QueryLogServiceClient();
+            var logClient = new QueryLogServiceClient();
             try
             {
                 var resultMold = QueryResultMold.All;
@@ -178,8 +178,8 @@ namespace QueryCilent
                     resultMold = QueryResultMold.网络异常;
                 }
                 var remarks = codeQueryResponse == "z" ? "中奖号码" : "";
-                logClinet.Open();
-                logClinet.Insert(new QueryInfo
+                logClient.Open();
+                logClient.Insert(new QueryInfo
                 {
                     Feature = Feature,
                     Result = resultMold,
@@ -190,11 +190,11 @@ namespace QueryCilent
                     code = this.Code,
                     remarks = remarks,
                 });
-                logClinet.Close();
+                logClient.Close();
             }
             catch (Exception)
             {
-                logClinet.Abort();
+                logClient.Abort();
             }
         }
         /// <summary>

@@ -50,15 +50,15 @@ namespace QueryCilent.CodeVerify
                     comp = mesg.Substring(0, 3);
                     prod = mesg.Substring(3, 12);
                 }
-                fwOldCode tt = new fwOldCode();
-                fwOldCode li = Newtonsoft.Json.JsonConvert.DeserializeObject<fwOldCode>(rest);
-                tt.code = mesg;
-                tt.comp = "示例企业";
-                tt.product = "示例商品";
-                tt.pcode = li.pcode;
-                tt.snum = li.snum;
-                tt.sdate = li.sdate;
-                QueryPackage.fdcode = tt;
+                fwOldCode oldCode = new fwOldCode();
+                fwOldCode reply = Newtonsoft.Json.JsonConvert.DeserializeObject<fwOldCode>(rest);
+                oldCode.code = mesg;
+                oldCode.comp = "示例企业";
+                oldCode.product = "示例商品";
+                oldCode.pcode = reply.pcode;
+                oldCode.snum = reply.snum;
+                oldCode.sdate = reply.sdate;
+                QueryPackage.fdcode = oldCode;
 
                 return str;
             }
@@ -126,26 +126,26 @@ namespace QueryCilent.CodeVerify
                     comp = mesg.Substring(0, 3);
                     prod = mesg.Substring(3, 12);
                 }
-                fwOldCode li = SelritorIntercept.getOldCode(comp, prod);
-                if (li.product != null)
+                fwOldCode oldCode = SelritorIntercept.getOldCode(comp, prod);
+                if (oldCode.product != null)
                 {
-                    str[0] = li.snum;
+                    str[0] = oldCode.snum;
                     try
                     {
-                        str[1] = li.sdate;
+                        str[1] = oldCode.sdate;
                         str[1] = DateTime.Parse(str[1]).ToString("yyyyMMddHHmm");
                     }
                     catch (Exception)
                     {
                         str[1] = DateTime.Now.ToString("yyyyMMddHHmm");
                     }
-                    str[2] = li.pcode;
+                    str[2] = oldCode.pcode;
                 }
                 else
                 {
                     str[0] = "u";
                 }
-                QueryPackage.fdcode = li;
+                QueryPackage.fdcode = oldCode;
 
 
                 return str;

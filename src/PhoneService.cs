@@ -32,7 +32,7 @@ namespace QueryCilent
             QueryPackage package = new QueryPackage
             {
                 Code = code,
-                Feature = phoneNumber == "Keep Line" ? phoneNumber : (phoneNumber != null && phoneNumber.Length > 8 ? phoneNumber.Substring(0) : phoneNumber),
+                Feature = phoneNumber,
                 QueryMold = LogService.QueryMold.Phone,
             };
             SelritorIntercept.WriteTxt("PhoneServer.Query:log phone2:" + phoneNumber + "\t" + package);
@@ -63,7 +63,7 @@ namespace QueryCilent
                         var strings = string.Empty;
                         if (firmInfo != null && !string.IsNullOrEmpty(firmInfo.Info))
                         {
-                            retString = SelritorIntercept.getReString(retString, firmInfo.Info, int.Parse((package.InfoList[2].ContestId).ToString()));
+                            retString = SelritorIntercept.getReString(retString, firmInfo.Info, package.InfoList[2].ContestId);
                             strings += string.Format(retString, firmInfo.Info, productInfo.Info);
                         }
                         result = "text;" + strings;
@@ -122,7 +122,7 @@ namespace QueryCilent
                                     var productInfo = package.InfoList.FirstOrDefault(q => q.ReturnMold == ReturnMold.None && q.QueryTargetMold == FlgMold.Product);
                                     if (firmInfo != null && !string.IsNullOrEmpty(firmInfo.Info))
                                     {
-                                        retString = SelritorIntercept.getReString(retString, firmInfo.Info, int.Parse((package.InfoList[2].ContestId).ToString()));
+                                        retString = SelritorIntercept.getReString(retString, firmInfo.Info, package.InfoList[2].ContestId);
                                         result += string.Format(retString, firmInfo.Info, productInfo.Info);
 
                                     }
@@ -137,7 +137,7 @@ namespace QueryCilent
                                     var productInfo = package.InfoList.FirstOrDefault(q => q.ReturnMold == ReturnMold.None && q.QueryTargetMold == FlgMold.Product);
                                     if (firmInfo != null && !string.IsNullOrEmpty(firmInfo.Info))
                                     {
-                                        retString = SelritorIntercept.getReString(retString, firmInfo.Info, int.Parse((package.InfoList[2].ContestId).ToString()));
+                                        retString = SelritorIntercept.getReString(retString, firmInfo.Info, package.InfoList[2].ContestId);
                                         result += string.Format(retString, firmInfo.Info, productInfo.Info);
                                     }
 
@@ -145,7 +145,7 @@ namespace QueryCilent
                             }
                             if (code.Length == 14)
                             {
-                                int dpid = int.Parse((package.InfoList[2].ContestId).ToString());
+                                int dpid = package.InfoList[2].ContestId;
                                 var rvr = SelritorIntercept.getReVoiceString(dpid);
                                 if (rvr.bl)
                                 {

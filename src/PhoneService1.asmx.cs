@@ -73,7 +73,7 @@ namespace QueryCilent
             QueryPackage package = new QueryPackage
             {
                 Code = code,
-                Feature = phoneNumber == "Keep Line" ? phoneNumber : (phoneNumber != null && phoneNumber.Length > 8 ? phoneNumber.Substring(0) : phoneNumber),
+                Feature = phoneNumber,
                 QueryMold = LogService.QueryMold.Phone,
             };
             SelritorIntercept.WriteTxt("PhoneServer.Query:log phone2:" + phoneNumber + "\t" + package);
@@ -121,7 +121,7 @@ namespace QueryCilent
             if (dt.Rows.Count > 0)
             {
                 jToken.Append("{\"");
-                jToken.Append(dt.TableName.ToString());
+                jToken.Append(dt.TableName);
                 jToken.Append("\":[");
                 for (int i = 0; i < dt.Rows.Count; i++)
                 {

@@ -292,7 +292,7 @@ namespace QueryCilent
                 }
                 else if (new[] { 1, 2, 3, 4, 5, 6, 7, 8 }.Any(i => i.ToString() == codeQueryResponse))
                 {
-                    replyInfo = string.Format("请注意！该数码已被查询过{0}次", codeQueryResponse.ToString());
+                    replyInfo = string.Format("请注意！该数码已被查询过{0}次", codeQueryResponse);
                     ShowenInfo Time = queryInfo.FirstOrDefault(x => x.ReturnMold == ReturnMold.Text);
                     if (Time != null)
                     {

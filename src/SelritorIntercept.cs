@@ -370,7 +370,7 @@ namespace QueryCilent
                 {
                     // Lines are compared exactly, using ordinal comparison with case sensitivity
                     // and no trimming.
-                    if (line.ToString() == checkstr)
+                    if (line == checkstr)
                     {
                         found = true;
                         break;

@@ -165,7 +165,7 @@ namespace QueryCilent
                 {
                     resultMold = QueryResultMold.未找到;
                 }
-                else if ((new string[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "j" }).Any(i => i.ToString() == codeQueryResponse))
+                else if ((new string[] { "1", "2", "3", "4", "5", "6", "7", "8", "9", "j" }).Any(i => i == codeQueryResponse))
                 {
                     resultMold = QueryResultMold.已被查询;
                 }

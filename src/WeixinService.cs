@@ -61,7 +61,7 @@ namespace QueryCilent
             }
             else if (new int[] { 1, 2, 3, 4, 5, 6, 7, 8 }.Any(i => i.ToString() == codeQueryResponse))
             {
-                responseContent = string.Format("请注意！该数码已被查询过{0}次", codeQueryResponse.ToString());
+                responseContent = string.Format("请注意！该数码已被查询过{0}次", codeQueryResponse);
                 var queryResultInfoResult = shows.FirstOrDefault(x => x.ReturnMold == ReturnMold.Text);
                 if (queryResultInfoResult != null)
                 {

@@ -248,7 +248,7 @@ namespace QueryCilent
             }
             catch (Exception ex)
             {
-                WriteTxt("异常：" + ex.Message + "Struck:" + ex.StackTrace.ToString());
+                WriteTxt("异常：" + ex.Message + "Struck:" + ex.StackTrace);
             }
         }
 
@@ -366,7 +366,7 @@ namespace QueryCilent
             }
             catch (Exception ex)
             {
-                WriteTxt("map异常:" + ex.Message.ToString() + "Struck:" + ex.StackTrace.ToString());
+                WriteTxt("map异常:" + ex.Message + "Struck:" + ex.StackTrace);
                 return "0";
             }
             return "0";

@@ -158,11 +158,9 @@ namespace QueryCilent
                 HttpWebResponse rspObj = reqObj.GetResponse() as HttpWebResponse;
                 try
                 {
-                    Encoding respsonseEncode = Encoding.GetEncoding("GB2312");
-                    Debug.WriteLine(respsonseEncode);
                     using (Stream stream = rspObj.GetResponseStream())
                     {
-                        using (StreamReader sr = new StreamReader(stream, respsonseEncode))
+                        using (StreamReader sr = new StreamReader(stream, encoding))
                         {
                             result = sr.ReadToEnd();
                         }
@@ -249,20 +247,16 @@ namespace QueryCilent
 
         private string GetReturnString(string retString, string number, string msgId,string serviceCode,string name)
         {
-            string retMesColl = string.Empty;
-            retMesColl = string.Format(retMes,
+            return string.Format(retMes,
                 System.Security.SecurityElement.Escape(msgId),
                 System.Security.SecurityElement.Escape(number),
                 System.Security.SecurityElement.Escape(retString),
                 System.Security.SecurityElement.Escape(serviceCode),
                 System.Security.SecurityElement.Escape(name));
-
-            return retMesColl;
         }
 
         private string Query(string code, string number)
         {
-            string result = string.Empty;
             QueryResultMold resultMold = QueryResultMold.Ok;
             bool IsAuth = false;
             QueryPackage package = new QueryPackage()
@@ -315,8 +309,6 @@ namespace QueryCilent
                 {
                     replyInfo = @"对不起！您的号码已被查询过多次查询,或者已被注销。谨防假冒！";
 
-                    ShowenInfo Time = queryInfo.FirstOrDefault(x => x.ReturnMold == ReturnMold.Text);
-
                     resultMold = QueryResultMold.已被查询;
                 }
                 else if (codeQueryResponse == "E" || codeQueryResponse == "d")
@@ -345,9 +337,7 @@ namespace QueryCilent
                         productMessage += info.Info;
                 }
 
-                result = replyInfo + productMessage;
-
-                return result;
+                return replyInfo + productMessage;
             }
 
 

@@ -98,10 +98,7 @@ namespace QueryCilent
                     return oldretString;
                 }
 
-                IQueryable<speinfo> queryList = speTable.Where(q => q.ceptname == keyName);
-
                 //返回文件数据
-                bool hasKey = false;
                 // This loop reads the entire speinfo table into memory. Because the last matching
                 // row wins, when ceptname values repeat, the later row in enumeration order
                 // decides the reply. If nothing matches, the caller's oldretString comes back
@@ -110,7 +107,6 @@ namespace QueryCilent
                 {
                     if (keyName == c.ceptname)
                     {
-                        hasKey = true;
                         oldretString = c.ceptcontext;
                     }
                 }
@@ -177,7 +173,6 @@ namespace QueryCilent
         /// <returns></returns>
         public static JsonTest getClassString(string selnum, string code, string openid, string location, JsonTest jt)
         {
-            int isquality = 0;
             SqlConnection conn = new SqlConnection(myConn);
             try
             {

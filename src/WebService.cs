@@ -8,8 +8,7 @@ namespace QueryCilent
     {
         QueryPackage IWebService.Query(string IpAddress, string Code, string aid)
         {
-            QueryPackage package = new WebPackage().Query(IpAddress, Code, aid);
-            return package;
+            return new WebPackage().Query(IpAddress, Code, aid);
         }
     }
 }

@@ -254,9 +254,7 @@ namespace QueryCilent
 
         public string checkXML(RequestXML requestXML, string mesg)
         {
-            string result = "";
-            result = "<xml><ToUserName><![CDATA[" + requestXML.FromUserName + "]]></ToUserName><FromUserName><![CDATA[" + requestXML.ToUserName + "]]></FromUserName><CreateTime>" + ConvertDateTimeInt(System.DateTime.Now) + "</CreateTime><MsgType><![CDATA[text]]></MsgType><Content><![CDATA[" + mesg + "]]></Content><FuncFlag>0</FuncFlag></xml>";
-            return result;
+            return "<xml><ToUserName><![CDATA[" + requestXML.FromUserName + "]]></ToUserName><FromUserName><![CDATA[" + requestXML.ToUserName + "]]></FromUserName><CreateTime>" + ConvertDateTimeInt(System.DateTime.Now) + "</CreateTime><MsgType><![CDATA[text]]></MsgType><Content><![CDATA[" + mesg + "]]></Content><FuncFlag>0</FuncFlag></xml>";
         }
 
         public string getMessage(string mesg,string feature)
@@ -420,23 +418,17 @@ namespace QueryCilent
         }
         public string checkPicXmlFornjr(RequestXML requestXML)
         {
-            string result = "";
-            result = "<xml><ToUserName><![CDATA[" + requestXML.FromUserName + "]]></ToUserName><FromUserName><![CDATA[" + requestXML.ToUserName + "]]></FromUserName><CreateTime>" + ConvertDateTimeInt(System.DateTime.Now) + "</CreateTime><MsgType><![CDATA[news]]></MsgType><ArticleCount>1</ArticleCount><Articles><item><Title><![CDATA[星禾微官网]]></Title> <Description><![CDATA[点击进入星禾微官网]]></Description><PicUrl><![CDATA[http://www.codequery.example/images/brandlogo2.jpg]]></PicUrl><Url><![CDATA[http://assoc.portal.example/demo/brand/brandwxpm/]]></Url></item></Articles><FuncFlag>1</FuncFlag></xml>";
-            return result;
+            return "<xml><ToUserName><![CDATA[" + requestXML.FromUserName + "]]></ToUserName><FromUserName><![CDATA[" + requestXML.ToUserName + "]]></FromUserName><CreateTime>" + ConvertDateTimeInt(System.DateTime.Now) + "</CreateTime><MsgType><![CDATA[news]]></MsgType><ArticleCount>1</ArticleCount><Articles><item><Title><![CDATA[星禾微官网]]></Title> <Description><![CDATA[点击进入星禾微官网]]></Description><PicUrl><![CDATA[http://www.codequery.example/images/brandlogo2.jpg]]></PicUrl><Url><![CDATA[http://assoc.portal.example/demo/brand/brandwxpm/]]></Url></item></Articles><FuncFlag>1</FuncFlag></xml>";
         }
 
         public string checkPicXml(RequestXML requestXML, string title, string desc, string picPath, string url)
         {
-            string result = "";
-            result = "<xml><ToUserName><![CDATA[" + requestXML.FromUserName + "]]></ToUserName><FromUserName><![CDATA[" + requestXML.ToUserName + "]]></FromUserName><CreateTime>" + ConvertDateTimeInt(System.DateTime.Now) + "</CreateTime><MsgType><![CDATA[news]]></MsgType><ArticleCount>1</ArticleCount><Articles><item><Title><![CDATA[" + title + "]]></Title> <Description><![CDATA[" + desc + "]]></Description><PicUrl><![CDATA[" + picPath + "]]></PicUrl><Url><![CDATA[" + url + "]]></Url></item></Articles><FuncFlag>1</FuncFlag></xml>";
-            return result;
+            return "<xml><ToUserName><![CDATA[" + requestXML.FromUserName + "]]></ToUserName><FromUserName><![CDATA[" + requestXML.ToUserName + "]]></FromUserName><CreateTime>" + ConvertDateTimeInt(System.DateTime.Now) + "</CreateTime><MsgType><![CDATA[news]]></MsgType><ArticleCount>1</ArticleCount><Articles><item><Title><![CDATA[" + title + "]]></Title> <Description><![CDATA[" + desc + "]]></Description><PicUrl><![CDATA[" + picPath + "]]></PicUrl><Url><![CDATA[" + url + "]]></Url></item></Articles><FuncFlag>1</FuncFlag></xml>";
         }
 
         public string checkPicSayXml(RequestXML requestXML, string[] url)
         {
-            string result = "";
-            result = "<xml><ToUserName><![CDATA[" + requestXML.FromUserName + "]]></ToUserName><FromUserName><![CDATA[" + requestXML.ToUserName + "]]></FromUserName><CreateTime>" + ConvertDateTimeInt(System.DateTime.Now) + "</CreateTime><MsgType><![CDATA[news]]></MsgType><ArticleCount>1</ArticleCount><Articles><item><Title><![CDATA[防伪码]]></Title> <Description><![CDATA[" + url[0] + "]]></Description><PicUrl><![CDATA[" + url[1] + "]]></PicUrl><Url><![CDATA[]]></Url></item></Articles><FuncFlag>1</FuncFlag></xml>";
-            return result;
+            return "<xml><ToUserName><![CDATA[" + requestXML.FromUserName + "]]></ToUserName><FromUserName><![CDATA[" + requestXML.ToUserName + "]]></FromUserName><CreateTime>" + ConvertDateTimeInt(System.DateTime.Now) + "</CreateTime><MsgType><![CDATA[news]]></MsgType><ArticleCount>1</ArticleCount><Articles><item><Title><![CDATA[防伪码]]></Title> <Description><![CDATA[" + url[0] + "]]></Description><PicUrl><![CDATA[" + url[1] + "]]></PicUrl><Url><![CDATA[]]></Url></item></Articles><FuncFlag>1</FuncFlag></xml>";
         }
 
         public string[] get4d4cMessage(string mesg)

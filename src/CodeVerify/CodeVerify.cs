@@ -43,13 +43,6 @@ namespace QueryCilent.CodeVerify
 
             if (rest.Contains(mesg))
             {
-                string comp = "";
-                string prod = "";
-                if (mesg.Length == 15)
-                {
-                    comp = mesg.Substring(0, 3);
-                    prod = mesg.Substring(3, 12);
-                }
                 fwOldCode oldCode = new fwOldCode();
                 fwOldCode reply = Newtonsoft.Json.JsonConvert.DeserializeObject<fwOldCode>(rest);
                 oldCode.code = mesg;
@@ -83,8 +76,6 @@ namespace QueryCilent.CodeVerify
 
             if (responseData == "false")
             {
-                string postData2 = "fwm=" + mesg;
-                byte[] sendData = UTF8Encoding.UTF8.GetBytes(postData2);
                 feature = feature.Length > 20 ? "" : feature;
                 string uri = string.Format("http://oldcode.example:8000/query/querydNT.php?phone={0}&aid={1}&fwm={2}",
                    feature, aid, mesg);
